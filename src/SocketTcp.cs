@@ -5,6 +5,7 @@ using System.Net.Sockets;
 using System.IO;
 using UnityEngine;
 using LuaFramework;
+using LuaInterface;
 
 public class SocketTcp
 {

@@ -1,0 +1,7 @@
+public enum ConnectStatus
+{
+    ConnectClose,
+    Connecting,
+    ConnectSucc,
+    ConnectFail,
+}

@@ -1,0 +1,6 @@
+public enum ENetError
+{
+    Ok,
+    BufferLenError,
+    DecodeError,
+}
