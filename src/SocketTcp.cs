@@ -64,6 +64,8 @@ public class SocketTcp
             mTcp.SendTimeout = args.sendTimeout;
             mTcp.ReceiveTimeout = args.receiveTimeout;
             mTcp.NoDelay = args.noDelay;
+            mMemStream = new MemoryStream();
+            mReader = new BinaryReader(mMemStream);
             mNetStatus = ConnectStatus.Connecting;
             mTcp.BeginConnect(args.host, args.port, mOnConnectACB, null);
         }
