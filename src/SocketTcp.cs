@@ -108,8 +108,8 @@ public class SocketTcp
             {
                 if (mTcp != null)
                 {
-                    mTcp.GetStream().BeginRead(mByteBuffer, 0, MAX_READ, mOnReadACB, null);
                     mNetStatus = ConnectStatus.ConnectSucc;
+                    mTcp.GetStream().BeginRead(mByteBuffer, 0, MAX_READ, mOnReadACB, null);
                 }
                 else
                     mNetStatus = ConnectStatus.ConnectFail;
@@ -149,9 +149,9 @@ public class SocketTcp
                 if (isConnOK)
                 {
                     bytesRead = mTcp.GetStream().EndRead(asr);
-                    if (bytesRead < 2)
+                    if (bytesRead < 1)
                     {
-                        SocketHelper.PushLog(string.Format("OnRead, bytesRead: {0} < 2", bytesRead));
+                        SocketHelper.PushLog(string.Format("OnRead, bytesRead: {0} < 1", bytesRead));
                         mNetStatus = ConnectStatus.ConnectClose;
                         return;
                     }

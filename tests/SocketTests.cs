@@ -83,6 +83,29 @@ public class SocketTests : GameTest
     }
 
     [Fact]
+    public void AFrameThatArrivesOneByteAReadStillReachesLua()
+    {
+        var server = new TcpListener(IPAddress.Loopback, 0);
+        server.Start();
+        _ = Task.Run(async () =>
+        {
+            TcpClient client = await server.AcceptTcpClientAsync();
+            client.NoDelay = true;
+            foreach (byte b in Codec.Encode(new byte[] { 0x6f, 0x6b }))
+            {
+                await client.GetStream().WriteAsync(new[] { b });
+                await Task.Delay(100);
+            }
+        });
+        StartSocket();
+
+        LuaMgr.Ins.CallFunction("Connect", socket, ((IPEndPoint)server.LocalEndpoint).Port);
+        RunFramesUntil(() => (string)LuaMgr.Ins.CallFunction("Msgs")[0] == "ok");
+        Assert.True(socket.IsConnected());
+        server.Stop();
+    }
+
+    [Fact]
     public void ConnectingToAClosedPortFails()
     {
         var closed = new TcpListener(IPAddress.Loopback, 0);
