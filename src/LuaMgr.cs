@@ -64,7 +64,7 @@ class LuaMgr : LuaClient
         object[] lret = null;
         if (lfunc == null)
         {
-            LogUtil.E(string.Format("call lua function {0} fail, function no exist", func));
+            LogUtil.E("call lua function {0} fail, function no exist", func);
             return null;
         }
         lret = lfunc.Call(args);

@@ -23,9 +23,9 @@ public class SocketHelper : MonoBehaviour
     {
         lock(logArr) 
         {
-            foreach (var once in logArr)
+            foreach (var one in logArr)
             {
-                Debug.LogFormat(once);
+                Debug.LogFormat(one);
             }
             logArr.Clear();
         }

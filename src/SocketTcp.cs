@@ -51,7 +51,7 @@ public class SocketTcp
             IPAddress[] addresses = Dns.GetHostAddresses(args.host);
             if (addresses.Length == 0)
             {
-                SocketHelper.PushLog(string.Format("ConnectServer, host invalid"));
+                SocketHelper.PushLog("ConnectServer, host invalid");
                 mNetStatus = ConnectStatus.ConnectFail;
                 return;
             }
@@ -88,7 +88,7 @@ public class SocketTcp
                     mTcp.EndConnect(asr);
                     if (!mTcp.Connected)
                     {
-                        SocketHelper.PushLog(string.Format("OnConnect, client.Connected is false"));
+                        SocketHelper.PushLog("OnConnect, client.Connected is false");
                         isOk = false;
                     }
                 }
@@ -133,7 +133,7 @@ public class SocketTcp
             }
             else
             {
-                SocketHelper.PushLog(string.Format("WriteBuff, not connected"));
+                SocketHelper.PushLog("WriteBuff, not connected");
                 mNetStatus = ConnectStatus.ConnectClose;
             }
         }
@@ -175,7 +175,7 @@ public class SocketTcp
                 }
                 else
                 {
-                    SocketHelper.PushLog(string.Format("OnRead, read while close"));
+                    SocketHelper.PushLog("OnRead, read while close");
                     mNetStatus = ConnectStatus.ConnectClose;
                 }
             }
