@@ -109,7 +109,7 @@ public class SocketTcp
                 if (mTcp != null)
                 {
                     mNetStatus = ConnectStatus.ConnectSucc;
-                    mTcp.GetStream().BeginRead(mByteBuffer, 0, MAX_READ, mOnReadACB, null);
+                    mTcp.GetStream().BeginRead(mByteBuffer, 0, MAX_READ, mOnReadACB, mTcp);
                 }
                 else
                     mNetStatus = ConnectStatus.ConnectFail;
@@ -146,6 +146,9 @@ public class SocketTcp
         {
             lock (mLockTcp)
             {
+                //断开前发起的读取,不属于当前连接
+                if (asr.AsyncState != mTcp)
+                    return;
                 if (isConnOK)
                 {
                     bytesRead = mTcp.GetStream().EndRead(asr);
@@ -171,7 +174,7 @@ public class SocketTcp
                 if (isConnOK)
                 {
                     Array.Clear(mByteBuffer, 0, mByteBuffer.Length);   //clear 数组
-                    mTcp.GetStream().BeginRead(mByteBuffer, 0, MAX_READ, mOnReadACB, null);
+                    mTcp.GetStream().BeginRead(mByteBuffer, 0, MAX_READ, mOnReadACB, mTcp);
                 }
                 else
                 {
